@@ -1,0 +1,5 @@
+namespace IRC4
+{
+	// list de message
+	public delegate void MessageIHMManager (string Message, bool Error) ;
+}
