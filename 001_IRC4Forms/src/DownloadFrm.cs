@@ -6,10 +6,7 @@ using System.IO.Ports;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using IRC4.SerialLink;
-using IRC4.TypenConst;
 using IRC4.Structures;
-using IRC4.EquationLib;
-using IRC4.EquationLib.IriInterpreter;
 using IRC4.Settings;
 
 namespace IRC4.Forms
@@ -229,7 +226,7 @@ namespace IRC4.Forms
 				MessageIHM("Attempt To Retrieve Board Status...",false);
 				IRC4Protocol.Result_SystemStatus_Read ResultRTx = Remote.Send_ReadStatus_Command();
 				if((ResultRTx.Status!=0)||
-					(ResultRTx.TxStatus!= IRC4Protocol.TxResult.ReceptionOk)){
+					(ResultRTx.TxStatus!= IRC4Protocol.TxResult.TxOK)){
 					ShowError(ResultRTx.Status,
 						ResultRTx.TxStatus);
 					return;
@@ -260,7 +257,7 @@ namespace IRC4.Forms
 				IRC4Protocol.Result_TransferMode_Write ResultTMTx 
 					= Remote.Send_TransferMode_Command();
 				if((ResultTMTx.Status!=0)||
-					(ResultTMTx.TxStatus!= IRC4Protocol.TxResult.ReceptionOk)){
+					(ResultTMTx.TxStatus!= IRC4Protocol.TxResult.TxOK)){
 					ShowError(ResultTMTx.Status,
 						ResultTMTx.TxStatus);
 					return;
@@ -284,7 +281,7 @@ namespace IRC4.Forms
 					// The first failure stops the sequence. Relays already sent stay written, and
 					// the inversion map is not sent.
 					if((ResCfgTx.Status!=0)||
-						(ResCfgTx.TxStatus!= IRC4Protocol.TxResult.ReceptionOk)){
+						(ResCfgTx.TxStatus!= IRC4Protocol.TxResult.TxOK)){
 						ShowError(ResCfgTx.Status,
 							ResCfgTx.TxStatus);
 						return;
@@ -299,7 +296,7 @@ namespace IRC4.Forms
 					currentConfig.InversionMAP.RawBus,
 					currentConfig.InversionMAP.OCBus);
 				if((ResultMAPTx.Status!=0)||
-					(ResultMAPTx.TxStatus!= IRC4Protocol.TxResult.ReceptionOk)){
+					(ResultMAPTx.TxStatus!= IRC4Protocol.TxResult.TxOK)){
 					ShowError(ResultMAPTx.Status,
 						ResultMAPTx.TxStatus);
 					return;
@@ -316,7 +313,7 @@ namespace IRC4.Forms
 				MessageIHM("Check EEPROM CRC32...",false);
 				ResultRTx = Remote.Send_ReadStatus_Command();
 				if((ResultRTx.Status!=0)||
-					(ResultRTx.TxStatus!= IRC4Protocol.TxResult.ReceptionOk)){
+					(ResultRTx.TxStatus!= IRC4Protocol.TxResult.TxOK)){
 					ShowError(ResultRTx.Status,
 						ResultRTx.TxStatus);
 					return;
@@ -364,20 +361,20 @@ namespace IRC4.Forms
 			IRC4Protocol.TxResult TxStatus)
 		{
 			// Transmission failures are reported ahead of the protocol error code.
-			if(TxStatus== IRC4Protocol.TxResult.TimeOut){
+			if(TxStatus== IRC4Protocol.TxResult.TimeOutOccured){
 				MessageIHM("TimeOut Occured.",true);
 				return;
 			}
-			if(TxStatus== IRC4Protocol.TxResult.MissingResponse){
+			if(TxStatus== IRC4Protocol.TxResult.AckWithNoResponse){
 				MessageIHM("ACK Receive without Response.",true);
 				return;
 			}
-			if(Error == IRC4Protocol.err.ResponseError){
+			if(Error == IRC4Protocol.err.InvalidData){
 				MessageIHM(
 					"Response doesn't correspond to Command.",true);
 				return;
 			}
-			if(Error == IRC4Protocol.err.RequestDenied){
+			if(Error == IRC4Protocol.err.WriteError){
 				MessageIHM("Command Write Error Receive.",true); 
 			}
 		}

@@ -177,13 +177,13 @@ namespace IRC4.Forms
         {
             // Transmission failures are reported before protocol error codes. Other error values
             // log nothing but still re-enable Quit.
-            if (TxStatus == IRC4Protocol.TxResult.TxTimeOutOccured)
+            if (TxStatus == IRC4Protocol.TxResult.TimeOutOccured)
                 MessageIHM("TimeOut Occured.",true);	
-            else if (TxStatus == IRC4Protocol.TxResult.TxTimeOutACKNotOccured)
+            else if (TxStatus == IRC4Protocol.TxResult.AckWithNoResponse)
                 MessageIHM("ACK Receive without Response.",true);	
-            else if (Error == IRC4Protocol.err.REPUNMATCH)
+            else if (Error == IRC4Protocol.err.InvalidData)
                 MessageIHM("Response doesn't correspond to Command.",true);
-            else if (Error == IRC4Protocol.err.WCERR)
+            else if (Error == IRC4Protocol.err.WriteError)
                 MessageIHM("Command Write Error Received.",true);	
             
             this.BtnQuit.Enabled = true;
@@ -208,8 +208,8 @@ namespace IRC4.Forms
         
             MessageIHM("Retrieving IRC4 Slot Number...",false);
             IRC4Protocol.Result_SystemStatus_Read Res_SysStatus = Remote.Send_ReadStatus_Command();
-            if (Res_SysStatus.Status      != IRC4Protocol.err.OK || 
-                Res_SysStatus.TxStatus != IRC4Protocol.TxResult.Tx0K)
+            if (Res_SysStatus.Status      != IRC4Protocol.err.NoErrorDone || 
+                Res_SysStatus.TxStatus != IRC4Protocol.TxResult.TxOK)
             { ShowError(Res_SysStatus.Status, Res_SysStatus.TxStatus); return false; }
 
             // The slot number is the low byte of the status word, e.g. 0x0305 gives slot 5.
@@ -223,9 +223,9 @@ namespace IRC4.Forms
             {
                 MessageIHM("Retrieving LOGIC Equation Relay " + i.ToString() + " ...", false);
 
-                Result = Remote.Send_ConfRead_Command(i, LogicalType.LOGIC);
-                if (Result.Status      != IRC4Protocol.err.OK || 
-                    Result.TxStatus != IRC4Protocol.TxResult.Tx0K)
+                Result = Remote.Send_ConfRead_Command(i, LogicalType.RLY_LOGIC);
+                if (Result.Status      != IRC4Protocol.err.NoErrorDone || 
+                    Result.TxStatus != IRC4Protocol.TxResult.TxOK)
                 { ShowError(Result.Status, Result.TxStatus); return false; }
 
                 MessageIHM("LOGIC Equation " + i.ToString() + " retrieve successfull.", false);
@@ -236,9 +236,9 @@ namespace IRC4.Forms
 
                 MessageIHM("Retrieving RESET Equation Relay " + i.ToString() + " ...", false);
 
-                Result = Remote.Send_ConfRead_Command(i, LogicalType.RESET);
-                if (Result.Status      != IRC4Protocol.err.OK || 
-                    Result.TxStatus != IRC4Protocol.TxResult.Tx0K)
+                Result = Remote.Send_ConfRead_Command(i, LogicalType.RLY_RESET);
+                if (Result.Status      != IRC4Protocol.err.NoErrorDone || 
+                    Result.TxStatus != IRC4Protocol.TxResult.TxOK)
                 { ShowError(Result.Status, Result.TxStatus); return false; }
 
                 MessageIHM("RESET Equation " + i.ToString() + " retrieve successfull.", false);
@@ -250,8 +250,8 @@ namespace IRC4.Forms
 
             MessageIHM("Retrieving Inversion MAP...", false);
             IRC4Protocol.Result_InversionMap_Read Res_InvMAP = Remote.Send_InversionMapRead_Command();
-            if (Res_InvMAP.Status       != IRC4Protocol.err.OK || 
-                Res_InvMAP.TxStatus  != IRC4Protocol.TxResult.Tx0K)
+            if (Res_InvMAP.Status       != IRC4Protocol.err.NoErrorDone || 
+                Res_InvMAP.TxStatus  != IRC4Protocol.TxResult.TxOK)
             { ShowError(Res_InvMAP.Status, Res_InvMAP.TxStatus); return false; }
 
             pConfigIRC.InversionMAP.OCBus = Res_InvMAP.OCBus;
@@ -277,12 +277,12 @@ namespace IRC4.Forms
                 if ((Result.RelayConfigurationByte & 0x80) == 0)
                 {
                     i = (byte)(i * 2 - 1);
-                    LogicType = LogicalType.RESET;
+                    LogicType = LogicalType.RLY_RESET;
                 }
                 else
                 {
                     i = (byte)(i * 2 - 2);
-                    LogicType = LogicalType.LOGIC;
+                    LogicType = LogicalType.RLY_LOGIC;
                 }
 
                 this.pConfigIRC.VM600.RelayConfig[i].RelayNumber = RelayNumber;

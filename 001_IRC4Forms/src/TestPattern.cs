@@ -165,7 +165,7 @@ namespace IRC4.Forms
                 if (CurrentRelay.LICodeArray == null)
                     return;
                 // Skipped relays still advance the overall bar so it reaches its Maximum.
-                if (CurrentRelay.LogicType == LogicalType.Not_Used || CurrentRelay.UsedSymbols == null || CurrentRelay.UsedSymbols.Count == 0)
+                if (CurrentRelay.NotUsed || CurrentRelay.UsedSymbols == null || CurrentRelay.UsedSymbols.Count == 0)
                 {
                     PBarAll.Value += 1;
                     continue;
@@ -219,11 +219,10 @@ namespace IRC4.Forms
                         }
                     }
                     // A combination counts only when this entry's logic is true and the next
-                    // entry's logic is false, so RelayConfig must hold an entry after i.
+                    // entry's logic, where there is one, is false.
                     EmbededSW = new MC9S12Core(CurrentRelay);
                     FlagPatternFound = EmbededSW.ComputeLogic(TestInput);
-                    EmbededSW = new MC9S12Core(pConfigIRC.VM600.RelayConfig[i + 1]);
-                    if (EmbededSW.ComputeLogic(TestInput))
+                    if (i + 1 < pConfigIRC.VM600.RelayConfig.Length && new MC9S12Core(pConfigIRC.VM600.RelayConfig[i + 1]).ComputeLogic(TestInput))
                     {
                         FlagPatternFound = false;
                     }
@@ -245,14 +244,13 @@ namespace IRC4.Forms
                         {
                             RelayConfiguration OtherRelay = pConfigIRC.VM600.RelayConfig[k];
                             if (OtherRelay.RelayNumber == CurrentRelay.RelayNumber ||
-                                OtherRelay.LogicType == LogicalType.Not_Used ||
+                                OtherRelay.NotUsed ||
                                 OtherRelay.UsedSymbols == null ||
                                 OtherRelay.UsedSymbols.Count == 0)
                                 continue;
                             EmbededSW = new MC9S12Core(OtherRelay);
                             FlagPatternFound = EmbededSW.ComputeLogic(TestInput);
-                            EmbededSW = new MC9S12Core(pConfigIRC.VM600.RelayConfig[k + 1]);
-                            if (EmbededSW.ComputeLogic(TestInput))
+                            if (k + 1 < pConfigIRC.VM600.RelayConfig.Length && new MC9S12Core(pConfigIRC.VM600.RelayConfig[k + 1]).ComputeLogic(TestInput))
                             {
                                 FlagPatternFound = false;
                             }

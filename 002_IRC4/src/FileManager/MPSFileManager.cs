@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel; 
-using CommBase;
+using JH.CommBase;
 using IRC4.Structures;
 
 namespace IRC4.FileManager

@@ -3,6 +3,7 @@ using System.Collections;
 using IRC4;
 using IRC4.Structures;
 using System.Windows.Forms;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace IRC4.FileManager
 {

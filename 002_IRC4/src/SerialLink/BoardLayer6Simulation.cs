@@ -196,7 +196,7 @@ namespace IRC4.SerialLink
             // Low nibble carries the relay number and bit 7 flags LogicOne; numbers above 15 are
             // truncated to their low 4 bits.
             RelayNumberByte = (byte)(RelayConfig.RelayNumber & 0x0F);
-            if (RelayConfig.LogicType == IRC4.Structures.RelayActivationSequence.LogicOne)
+            if (RelayConfig.LogicType == IRC4.Structures.LogicalType.RLY_LOGIC)
                 RelayNumberByte = (byte)(RelayNumberByte | 0x80);
 
             if (RelayConfig.LICodeArray != null)

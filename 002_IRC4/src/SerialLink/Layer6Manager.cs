@@ -385,10 +385,10 @@ namespace IRC4.SerialLink
 
             switch (RelayConfig.LogicType)
             {
-                case IRC4.Structures.LogicalType.PositiveLogic:
+                case IRC4.Structures.LogicalType.RLY_RESET:
                     RelayRegister |= 0x00;
                     break;
-                case IRC4.Structures.LogicalType.NegativeLogic:
+                case IRC4.Structures.LogicalType.RLY_LOGIC:
                     RelayRegister |= 0x80;
                     break;
             }
@@ -405,7 +405,7 @@ namespace IRC4.SerialLink
                 Buffer[2 * i + 3 + 1] = ((IRC4.Structures.LIWord)RelayConfig.LICodeArray[ i ]).Argument;
             }
 
-            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.Configuration, IRC4Protocol.rw.Write, IRC4Protocol.err.NoError, Buffer);
+            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.Configuration, IRC4Protocol.rw.Write, IRC4Protocol.err.NoErrorDone, Buffer);
             return L6Frame;
         }
 
@@ -419,37 +419,37 @@ namespace IRC4.SerialLink
 
             switch (LogicType)
             {
-                case IRC4.Structures.LogicalType.PositiveLogic:
+                case IRC4.Structures.LogicalType.RLY_RESET:
                     RelayRegister |= 0x00;
                     break;
-                case IRC4.Structures.LogicalType.NegativeLogic:
+                case IRC4.Structures.LogicalType.RLY_LOGIC:
                     RelayRegister |= 0x80;
                     break;
             }
 
             Buffer[0] = (byte)RelayRegister;
-            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.Configuration, IRC4Protocol.rw.Read, IRC4Protocol.err.NoError, Buffer);
+            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.Configuration, IRC4Protocol.rw.Read, IRC4Protocol.err.NoErrorDone, Buffer);
             return L6Frame;
         }
 
         Layer6Frame Build_TransferModeWRITE()
         {
             // No data available, send only the message type register
-            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.TransferMode, IRC4Protocol.rw.Write, IRC4Protocol.err.NoError, null);
+            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.TransfertModeSwitching, IRC4Protocol.rw.Write, IRC4Protocol.err.NoErrorDone, null);
             return L6Frame;
         }
 
         Layer6Frame Build_SystemStatus_Read()
         {
             // No data available, send only the message type register
-            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.SystemStatus, IRC4Protocol.rw.Read, IRC4Protocol.err.NoError, null);
+            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.SystemStatus, IRC4Protocol.rw.Read, IRC4Protocol.err.NoErrorDone, null);
             return L6Frame;
         }
         
         Layer6Frame Build_IOStatusREAD()
         {
             // No data available, send only the message type register
-            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.InputOutputStatus, IRC4Protocol.rw.Read, IRC4Protocol.err.NoError, null);
+            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.InputOutputStatus, IRC4Protocol.rw.Read, IRC4Protocol.err.NoErrorDone, null);
             return L6Frame;
         }
 
@@ -470,13 +470,13 @@ namespace IRC4.SerialLink
             Buffer[8] = (byte)((MapOcBus & 0xFF00) >> 8);
             Buffer[9] = (byte)(MapOcBus & 0x00FF);
             
-            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.InversionMap, IRC4Protocol.rw.Write, IRC4Protocol.err.NoError, Buffer);
+            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.InversionMap, IRC4Protocol.rw.Write, IRC4Protocol.err.NoErrorDone, Buffer);
             return L6Frame;
         }
         
         Layer6Frame Build_InversionMapREAD()
         {
-            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.InversionMap, IRC4Protocol.rw.Read, IRC4Protocol.err.NoError, null) ;
+            Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.InversionMap, IRC4Protocol.rw.Read, IRC4Protocol.err.NoErrorDone, null) ;
             return L6Frame;
         }
 
