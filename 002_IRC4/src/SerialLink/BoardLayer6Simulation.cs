@@ -173,7 +173,8 @@ namespace IRC4.SerialLink
 
         public void Send_BoardStatus(IRC4Protocol.err Error, uint StatusWord)
         {
-            byte[] StatusData = new byte[4];
+            // The status word is followed by the 11 firmware bytes the host expects (15 in all).
+            byte[] StatusData = new byte[15];
             StatusData[0] = (byte)((StatusWord & 0xFF000000) >> 24);
             StatusData[1] = (byte)((StatusWord & 0x00FF0000) >> 16);
             StatusData[2] = (byte)((StatusWord & 0x0000FF00) >> 8);
