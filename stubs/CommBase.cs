@@ -40,7 +40,7 @@ namespace JH.CommBase
 		/// </summary>
 		public bool Open()
 		{
-			if (online) return true;
+			if (stream != null) return true;
 			try
 			{
 				stream = new FileStream(CommSettings().port, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
@@ -59,10 +59,11 @@ namespace JH.CommBase
 
 		public void Close()
 		{
-			if (!online) return;
+			if (stream == null) return;
 			online = false;
 			if (rxThread != Thread.CurrentThread) rxThread.Join();
 			stream.Close();
+			stream = null;
 		}
 
 		public void Send(byte[] tosend)
