@@ -194,7 +194,7 @@ namespace IRC4.SerialLink
             byte[] ConfigData;
             byte RelayNumberByte = 0;
 
-            // Low nibble carries the relay number and bit 7 flags LogicOne; numbers above 15 are
+            // Low nibble carries the relay number and bit 7 flags RLY_LOGIC; numbers above 15 are
             // truncated to their low 4 bits.
             RelayNumberByte = (byte)(RelayConfig.RelayNumber & 0x0F);
             if (RelayConfig.LogicType == IRC4.Structures.LogicalType.RLY_LOGIC)
