@@ -94,16 +94,7 @@ public partial class MPSExtract
     /// </summary>
     private unsafe void DecodeAMC(uint word, tAMC* amc, int line, bool isOC)
     {
-        if (isOC)
-        {
-            OCBusInvertedArray.Symbol[line] = ModuleName(amc->Name) + "_OC" + line;
-            OCBusInvertedArray.Inverted[line] = (word & 1) != 0;
-        }
-        else
-        {
-            RawBusInvertedArray.Symbol[line] = ModuleName(amc->Name) + "_" + line;
-            RawBusInvertedArray.Inverted[line] = (word & 1) != 0;
-        }
+        NameLine(ModuleName(amc->Name), line, isOC, (word & 1) != 0);
     }
 
     /// <summary>
@@ -112,16 +103,23 @@ public partial class MPSExtract
     /// </summary>
     private unsafe void DecodeMPC(sMPC* mpc, int num, bool isRaw, int line)
     {
-        bool inverted = (mpc->State[num] & 1) != 0;
-        if (isRaw)
+        NameLine(ModuleName(mpc->Name), line, !isRaw, (mpc->State[num] & 1) != 0);
+    }
+
+    /// <summary>
+    /// OC line k becomes "<module>_OC<k>", raw line i "<module>_<i>", with its inverted flag.
+    /// </summary>
+    private void NameLine(string module, int line, bool isOC, bool inverted)
+    {
+        if (isOC)
         {
-            RawBusInvertedArray.Symbol[line] = ModuleName(mpc->Name) + "_" + line;
-            RawBusInvertedArray.Inverted[line] = inverted;
+            OCBusInvertedArray.Symbol[line] = module + "_OC" + line;
+            OCBusInvertedArray.Inverted[line] = inverted;
         }
         else
         {
-            OCBusInvertedArray.Symbol[line] = ModuleName(mpc->Name) + "_OC" + line;
-            OCBusInvertedArray.Inverted[line] = inverted;
+            RawBusInvertedArray.Symbol[line] = module + "_" + line;
+            RawBusInvertedArray.Inverted[line] = inverted;
         }
     }
 
