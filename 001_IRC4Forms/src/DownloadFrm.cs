@@ -128,6 +128,7 @@ namespace IRC4.Forms
 			// 
 			// CmbSlot
 			// 
+			this.CmbSlot.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.CmbSlot.Location = new System.Drawing.Point(264, 8);
 			this.CmbSlot.Name = "CmbSlot";
 			this.CmbSlot.Size = new System.Drawing.Size(136, 21);
@@ -164,6 +165,16 @@ namespace IRC4.Forms
 		{
 			Remote.KillAll();
 			Close();
+		}
+
+		/// <summary>
+		/// User Function
+		/// Kill opened thread however the form is closed, the close box included
+		/// </summary>
+		protected override void OnClosed(EventArgs e)
+		{
+			Remote.KillAll();
+			base.OnClosed(e);
 		}
 
 		/// <summary>

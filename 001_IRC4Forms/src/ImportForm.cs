@@ -27,7 +27,7 @@ namespace IRC4.Forms
 
 		/// <summary>
 		/// The serial link is opened when the form is created; every path that leaves after an
-		/// import calls KillAll to release it.
+		/// import calls KillAll to release it, and OnClosed does it however the form is closed.
 		/// </summary>
 		private Layer6Manager Remote = new Layer6Manager((int)IRC4Settings.SerialPort);
 		private IRC_Config pConfigIRC = new IRC_Config();
@@ -230,7 +230,8 @@ namespace IRC4.Forms
 
                 MessageIHM("LOGIC Equation " + i.ToString() + " retrieve successfull.", false);
 
-                FillRelayConfig(Result);
+                if (!FillRelayConfig(Result))
+                { BtnQuit.Enabled = true; return false; }
              
                 PBar.Value++;
 
@@ -243,7 +244,8 @@ namespace IRC4.Forms
 
                 MessageIHM("RESET Equation " + i.ToString() + " retrieve successfull.", false);
 
-                FillRelayConfig(Result);
+                if (!FillRelayConfig(Result))
+                { BtnQuit.Enabled = true; return false; }
              
                 PBar.Value++;
             }
@@ -262,7 +264,7 @@ namespace IRC4.Forms
             return true;
         }
 
-        private void FillRelayConfig(IRC4Protocol.Result_Configuration_Read Result)
+        private bool FillRelayConfig(IRC4Protocol.Result_Configuration_Read Result)
         {
             byte i = 0;
 
@@ -293,10 +295,13 @@ namespace IRC4.Forms
                 {
                     this.pConfigIRC.VM600.RelayConfig[i].LICodeArray.Add(CurWord);                    
                 }
+                return true;
             }
             catch (Exception e)
             {
+                // A reply that fits no relay slot fails the import.
                 MessageIHM(e.Message,true);
+                return false;
             }
         }
 
@@ -388,6 +393,12 @@ namespace IRC4.Forms
             if (this.ImportationOK)
             this.DialogResult = DialogResult.OK;
             this.Close();
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            this.Remote.KillAll();
+            base.OnClosed(e);
         }
 
         private void ImportForm_Load(object sender, System.EventArgs e)

@@ -11,6 +11,7 @@ namespace IRC4.Tests
 	/// <summary>
 	/// The shipped configuration file (a copy of it), as Settings saves it and the start loads it.
 	/// </summary>
+	[Collection("SerialPort setting")]
 	public class SettingsTests
 	{
 		[Fact]

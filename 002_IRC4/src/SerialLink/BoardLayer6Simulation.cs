@@ -249,12 +249,13 @@ namespace IRC4.SerialLink
 
             while (EmitterState != L6State.EndOfTransmission) Thread.Sleep(1);
 
+            // The result is copied before the emitter is released, so the next frame cannot
+            // overwrite it first.
+            TxResult TxStatus = this.TransmissionResult;
             // Releases the emitter from EndOfTransmission; without it the emitter never returns to
             // idle and every later SyncSend blocks on EmitterIsFree.
             ResultExtracted.Set(); //indicates to the emitter task that its now ok to RestartTxMachine
-            // The result is read after ResultExtracted is set, while the emitter cannot yet reach
-            // a later frame because the next sender still waits on EmitterIsFree.
-            return (this.TransmissionResult);
+            return (TxStatus);
         }
 
         public void KillAll()

@@ -200,8 +200,8 @@ namespace IRC4.SerialLink
 			System.Threading.Thread TxTask;
 			System.Threading.AutoResetEvent MessageToSend = new AutoResetEvent(false);
 			/// <summary>
-			/// Auto-reset: each SendFrame or SendAck uses up one signal, so only one caller at a
-			/// time may replace L2Frame. The signal comes back only when the thread returns to
+			/// Auto-reset: each SendFrame uses up one signal, so only one caller at a time may
+			/// replace L2Frame. The signal comes back only when the thread returns to
 			/// WaitingOrder.
 			/// </summary>
 			System.Threading.AutoResetEvent EmitterFree = new AutoResetEvent(false);
@@ -246,10 +246,11 @@ namespace IRC4.SerialLink
 			{	//Form Ack Layer2frame
 				//Need to be called by the reveiver part
 				//SV = The Status Value to send
-				EmitterFree.WaitOne();
-				L2Frame = new Layer2Frame();
-				L2Frame.BuildAcknowledge((byte)SV);
-				MessageToSend.Set();
+				//Sent at once, so it never waits for the emitter, which may itself be
+				//waiting for the peer's acknowledge.
+				Layer2Frame Ack = new Layer2Frame();
+				Ack.BuildAcknowledge((byte)SV);
+				SendMessage(Ack.FrameArray);
 			}
 			public bool Rx_ReceivedDone
 			{
@@ -267,7 +268,7 @@ namespace IRC4.SerialLink
 				System.DateTime CurrentDate = System.DateTime.Now;
 				try
 				{
-					// Signals before the first WaitOne, so the first SendFrame or SendAck does not
+					// Signals before the first WaitOne, so the first SendFrame does not
 					// block. Setting it again at WaitingOrder leaves the event signalled only
 					// once.
 					EmitterFree.Set();
@@ -289,6 +290,9 @@ namespace IRC4.SerialLink
 								}
 								break;
 							case TxState.SendingFrame:
+								// An acknowledge that came while no frame was waiting for one
+								// must not complete this frame.
+								ResponseReceiveDone = false;
 								SendMessage(L2Frame.FrameArray);
 								Step = TxState.Waiting_ACK;
 								// The timeout runs from the last send, so each resend gets a full
@@ -408,7 +412,9 @@ namespace IRC4.SerialLink
 						Thread.Sleep(0);
 						ReceivedByteFromRs232 = false;
 						pSyncBuffer.WaitOne();
-						if (pFIFO_Rx.Count != 0)
+						// A byte is taken only in the states that read one, so bytes that follow a
+						// frame at once wait in the queue while the frame is checked and passed up.
+						if (pFIFO_Rx.Count != 0 && (Step <= RxState.Waiting_SV || Step == RxState.Waiting_Char))
 						{
 							ReceivedByte = (byte)pFIFO_Rx.Dequeue();
 							ReceivedByteFromRs232 = true;
@@ -444,6 +450,8 @@ namespace IRC4.SerialLink
 								{
 									Step = RxState.Waiting_SC;
 									Buffer.Clear();
+									// A byte after the timeout is checked as the start of a new frame.
+									goto case RxState.Waiting_SC;
 								}
 								if (!ReceivedByteFromRs232)
 								{
@@ -470,6 +478,8 @@ namespace IRC4.SerialLink
 								{
 									Step = RxState.Waiting_SC;
 									Buffer.Clear();
+									// A byte after the timeout is checked as the start of a new frame.
+									goto case RxState.Waiting_SC;
 								}
 								if (!ReceivedByteFromRs232)
 								{
@@ -486,6 +496,8 @@ namespace IRC4.SerialLink
 								{
 									Step = RxState.Waiting_SC;
 									Buffer.Clear();
+									// A byte after the timeout is checked as the start of a new frame.
+									goto case RxState.Waiting_SC;
 								}
 								if (!ReceivedByteFromRs232)
 								{
@@ -512,6 +524,8 @@ namespace IRC4.SerialLink
 								{
 									Step = RxState.Waiting_SC;
 									Buffer.Clear();
+									// A byte after the timeout is checked as the start of a new frame.
+									goto case RxState.Waiting_SC;
 								}
 								if (!ReceivedByteFromRs232)
 								{
@@ -765,7 +779,7 @@ namespace IRC4.SerialLink
 
 		private void Receiver_EmitterSendReceived(Layer2Manager.StatusValue SV)
 		{
-			// Runs on the receiver thread and can block it until the emitter is free.
+			// Runs on the receiver thread and writes the acknowledge at once.
 			Emitter.SendAck(SV);
 		}
 
@@ -781,7 +795,9 @@ namespace IRC4.SerialLink
 		#region Event for Emitter
 		private void Emitter_SendMessage(byte[] Message)
 		{
-			L1.SendMessage(Message);
+			// Frames and acknowledges come from two threads; one is written at a time.
+			lock (L1)
+				L1.SendMessage(Message);
 		}
 
 		private void Emitter_TxDone()

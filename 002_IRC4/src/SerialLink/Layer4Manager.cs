@@ -30,9 +30,12 @@ namespace IRC4.SerialLink
             public event DlgDataToUpperLayer SendToUpperLayer;
             private RxState Step = RxState.WaitingFN0;
             private Layer4Frame pL4Frame;
+            // Frames wait here in arrival order; the semaphore counts them, so none is lost when
+            // several arrive before the thread reads the first.
+            private Queue pL4Frames = Queue.Synchronized(new Queue());
             private System.Threading.Thread RxTask;
             
-            private System.Threading.AutoResetEvent pFrameReceived = new System.Threading.AutoResetEvent(false);
+            private System.Threading.Semaphore pFrameReceived = new System.Threading.Semaphore(0, int.MaxValue);
 
             public Layer4Receiver()
             {
@@ -52,6 +55,7 @@ namespace IRC4.SerialLink
                             case RxState.WaitingFN0:
                                 FrameList.Clear();
                                 pFrameReceived.WaitOne();
+                                pL4Frame = (Layer4Frame)pL4Frames.Dequeue();
                                 if (pL4Frame == null || pL4Frame.FrameArray == null || pL4Frame.FrameArray.Length < 4)
                                 {
                                     break;
@@ -92,6 +96,7 @@ namespace IRC4.SerialLink
                                 }
                                 else
                                 {
+                                    pL4Frame = (Layer4Frame)pL4Frames.Dequeue();
                                     byte[] NextFrame = pL4Frame.FrameArray;
                                     if (NextFrame == null || NextFrame.Length < 1)
                                     {
@@ -186,7 +191,7 @@ namespace IRC4.SerialLink
 
             public Layer4Frame Layer4FrameReceived
             {
-                set { pL4Frame = value; pFrameReceived.Set(); }
+                set { pL4Frames.Enqueue(value); pFrameReceived.Release(); }
             }
         }
         class Layer4Emitter

@@ -185,6 +185,8 @@ namespace IRC4.SerialLink
             }
             catch
             {
+                if (result.TxStatus == IRC4Protocol.TxResult.TxOK)
+                    result.Status = IRC4Protocol.err.InvalidData;
                 return result;
             }
         }
@@ -201,6 +203,8 @@ namespace IRC4.SerialLink
             }
             catch
             {
+                if (result.TxStatus == IRC4Protocol.TxResult.TxOK)
+                    result.Status = IRC4Protocol.err.InvalidData;
                 return result;
             }
         }
@@ -218,6 +222,8 @@ namespace IRC4.SerialLink
             }
             catch
             {
+                if (result.TxStatus == IRC4Protocol.TxResult.TxOK)
+                    result.Status = IRC4Protocol.err.InvalidData;
                 return result ;
             }
         }
@@ -235,6 +241,8 @@ namespace IRC4.SerialLink
             }
             catch
             {
+                if (result.TxStatus == IRC4Protocol.TxResult.TxOK)
+                    result.Status = IRC4Protocol.err.InvalidData;
                 return result ;
             }
         }
@@ -253,6 +261,8 @@ namespace IRC4.SerialLink
             }
             catch
             {
+                if (result.TxStatus == IRC4Protocol.TxResult.TxOK)
+                    result.Status = IRC4Protocol.err.InvalidData;
                 return result ;
             }
         }
@@ -271,6 +281,8 @@ namespace IRC4.SerialLink
             }
             catch
             {
+                if (result.TxStatus == IRC4Protocol.TxResult.TxOK)
+                    result.Status = IRC4Protocol.err.InvalidData;
                 return result ;
             }
         }
@@ -289,6 +301,8 @@ namespace IRC4.SerialLink
             }
             catch
             {
+                if (result.TxStatus == IRC4Protocol.TxResult.TxOK)
+                    result.Status = IRC4Protocol.err.InvalidData;
                 return result ;
             }
         }
@@ -300,10 +314,11 @@ namespace IRC4.SerialLink
         public IRC4Protocol.TxResult SyncSend(Layer6Frame L6Frame)
         {
             EmitterIsFree.WaitOne();
-            // Clears stale signals from an earlier exchange so they are not taken as this frame's
-            // acknowledge.
+            // Clears stale signals from an earlier exchange, or from a frame nobody asked for, so
+            // they are not taken as this frame's acknowledge or reply.
             TxDone.Reset();
             TxError.Reset();
+            ResponseReceived.Reset();
             this.pL6Frame = L6Frame;
             pFrameToSend.Set();
 
@@ -487,15 +502,16 @@ namespace IRC4.SerialLink
         /// </summary>
         void DecodeFrame(out IRC4Protocol.Result_TransferMode_Write Result, IRC4Protocol.TxResult TxStatus)
         {
-            // ReceivedFrame may be null if no reply has ever arrived. The exception that follows
-            // is swallowed by the calling Send_ method.
+            // ReceivedFrame may be null if no reply has ever arrived, and a short reply makes a
+            // decoder index past Data. The calling Send_ method catches the exception: Result
+            // already holds TxStatus, and a short reply becomes InvalidData.
+            Result = new IRC4Protocol.Result_TransferMode_Write(); 
+            Result.TxStatus = TxStatus ;
             IRC4Protocol.typ TypeMessage = (IRC4Protocol.typ)((ReceivedFrame.MessageTypeRegister & 0x3000) >> 12);
             IRC4Protocol.rw  ReadWrite = (IRC4Protocol.rw)((ReceivedFrame.MessageTypeRegister & 0x0010) >> 4);
             IRC4Protocol.di  FunctionIdentification = (IRC4Protocol.di)(ReceivedFrame.MessageTypeRegister & 0x000F);
             IRC4Protocol.err Error = (IRC4Protocol.err)((ReceivedFrame.MessageTypeRegister & 0x0F00) >> 8);
 
-            Result = new IRC4Protocol.Result_TransferMode_Write(); 
-            Result.TxStatus = TxStatus ;
             if (Result.TxStatus == IRC4Protocol.TxResult.TxOK)
             {
                 if ((byte)Error == (byte)0)
@@ -518,13 +534,13 @@ namespace IRC4.SerialLink
         
         void DecodeFrame(out IRC4Protocol.Result_Configuration_Write Result, IRC4Protocol.TxResult TxStatus)
         {
+            Result = new IRC4Protocol.Result_Configuration_Write();
+            Result.TxStatus = TxStatus;
             IRC4Protocol.typ TypeMessage = (IRC4Protocol.typ)((ReceivedFrame.MessageTypeRegister & 0x3000) >> 12);
             IRC4Protocol.rw  ReadWrite = (IRC4Protocol.rw)((ReceivedFrame.MessageTypeRegister & 0x0010) >> 4);
             IRC4Protocol.di  FunctionIdentification = (IRC4Protocol.di)(ReceivedFrame.MessageTypeRegister & 0x000F);
             IRC4Protocol.err Error = (IRC4Protocol.err)((ReceivedFrame.MessageTypeRegister & 0x0F00) >> 8);
 
-            Result = new IRC4Protocol.Result_Configuration_Write();
-            Result.TxStatus = TxStatus;
             if (Result.TxStatus == IRC4Protocol.TxResult.TxOK)
             {
                 if ((byte)Error == 0)
@@ -545,13 +561,13 @@ namespace IRC4.SerialLink
 
         void DecodeFrame(out IRC4Protocol.Result_Configuration_Read Result, IRC4Protocol.TxResult TxStatus)
         {
+            Result = new IRC4Protocol.Result_Configuration_Read();
+            Result.TxStatus = TxStatus;
             IRC4Protocol.typ TypeMessage = (IRC4Protocol.typ)((ReceivedFrame.MessageTypeRegister & 0x3000) >> 12);
             IRC4Protocol.rw  ReadWrite = (IRC4Protocol.rw)((ReceivedFrame.MessageTypeRegister & 0x0010) >> 4);
             IRC4Protocol.di  FunctionIdentification = (IRC4Protocol.di)(ReceivedFrame.MessageTypeRegister & 0x000F);
             IRC4Protocol.err Error = (IRC4Protocol.err)((ReceivedFrame.MessageTypeRegister & 0x0F00) >> 8);
 
-            Result = new IRC4Protocol.Result_Configuration_Read();
-            Result.TxStatus = TxStatus;
             if (Result.TxStatus == IRC4Protocol.TxResult.TxOK)
             {
                 if ((byte)Error == 0)
@@ -587,13 +603,13 @@ namespace IRC4.SerialLink
 
         void DecodeFrame(out IRC4Protocol.Result_InversionMap_Read Result, IRC4Protocol.TxResult TxStatus)
         {
+            Result = new IRC4Protocol.Result_InversionMap_Read();
+            Result.TxStatus = TxStatus;
             IRC4Protocol.typ TypeMessage = (IRC4Protocol.typ)((ReceivedFrame.MessageTypeRegister & 0x3000) >> 12);
             IRC4Protocol.rw  ReadWrite = (IRC4Protocol.rw)((ReceivedFrame.MessageTypeRegister & 0x0010) >> 4);
             IRC4Protocol.di  FunctionIdentification = (IRC4Protocol.di)(ReceivedFrame.MessageTypeRegister & 0x000F);
             IRC4Protocol.err Error = (IRC4Protocol.err)((ReceivedFrame.MessageTypeRegister & 0x0F00) >> 8);
 
-            Result = new IRC4Protocol.Result_InversionMap_Read();
-            Result.TxStatus = TxStatus;
             if (Result.TxStatus == IRC4Protocol.TxResult.TxOK)
             {
                 if ((byte)Error == 0)
@@ -620,13 +636,13 @@ namespace IRC4.SerialLink
         
         void DecodeFrame(out IRC4Protocol.Result_InversionMap_Write Result, IRC4Protocol.TxResult TxStatus)
         {
+            Result = new IRC4Protocol.Result_InversionMap_Write();
+            Result.TxStatus = TxStatus;
             IRC4Protocol.typ TypeMessage = (IRC4Protocol.typ)((ReceivedFrame.MessageTypeRegister & 0x3000) >> 12);
             IRC4Protocol.rw  ReadWrite = (IRC4Protocol.rw)((ReceivedFrame.MessageTypeRegister & 0x0010) >> 4);
             IRC4Protocol.di  FunctionIdentification = (IRC4Protocol.di)(ReceivedFrame.MessageTypeRegister & 0x000F);
             IRC4Protocol.err Error = (IRC4Protocol.err)((ReceivedFrame.MessageTypeRegister & 0x0F00) >> 8);
 
-            Result = new IRC4Protocol.Result_InversionMap_Write();
-            Result.TxStatus = TxStatus;
             if (Result.TxStatus == IRC4Protocol.TxResult.TxOK)
             {
                 if ((byte)Error == 0)
@@ -647,12 +663,12 @@ namespace IRC4.SerialLink
 
         void DecodeFrame(out IRC4Protocol.Result_IOStatus_Read Result, IRC4Protocol.TxResult TxStatus)
         {
+            Result = new IRC4Protocol.Result_IOStatus_Read();
+            Result.TxStatus = TxStatus;
             IRC4Protocol.typ TypeMessage = (IRC4Protocol.typ)((ReceivedFrame.MessageTypeRegister & 0x3000) >> 12);
             IRC4Protocol.rw  ReadWrite = (IRC4Protocol.rw)((ReceivedFrame.MessageTypeRegister & 0x0010) >> 4);
             IRC4Protocol.di  FunctionIdentification = (IRC4Protocol.di)(ReceivedFrame.MessageTypeRegister & 0x000F);
             IRC4Protocol.err Error = (IRC4Protocol.err)((ReceivedFrame.MessageTypeRegister & 0x0F00) >> 8);
-            Result = new IRC4Protocol.Result_IOStatus_Read();
-            Result.TxStatus = TxStatus;
             if (Result.TxStatus == IRC4Protocol.TxResult.TxOK)
             {
                 if ((byte)Error == 0)
@@ -687,12 +703,12 @@ namespace IRC4.SerialLink
 
         void DecodeFrame(out IRC4Protocol.Result_SystemStatus_Read Result, IRC4Protocol.TxResult TxStatus)
         {
+            Result = new IRC4Protocol.Result_SystemStatus_Read();
+            Result.TxStatus = TxStatus;
             IRC4Protocol.typ TypeMessage = (IRC4Protocol.typ)((ReceivedFrame.MessageTypeRegister & 0x3000) >> 12);
             IRC4Protocol.rw  ReadWrite = (IRC4Protocol.rw)((ReceivedFrame.MessageTypeRegister & 0x0010) >> 4);
             IRC4Protocol.di  FunctionIdentification = (IRC4Protocol.di)(ReceivedFrame.MessageTypeRegister & 0x000F);
             IRC4Protocol.err Error = (IRC4Protocol.err)((ReceivedFrame.MessageTypeRegister & 0x0F00) >> 8);
-            Result = new IRC4Protocol.Result_SystemStatus_Read();
-            Result.TxStatus = TxStatus;
             if (Result.TxStatus == IRC4Protocol.TxResult.TxOK)
             {
                 if ((byte)Error == 0)
