@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using IRC4.Analyser;
@@ -16,19 +17,31 @@ namespace IRC4.Tests
 	{
 		private List<string> Messages = new List<string>();
 
-		/// <summary>A one-relay slot with the default symbols, checked then generated.</summary>
-		private IRC_Config Generate(string Equation, bool Expected)
+		/// <summary>A one-relay slot with the default symbols.</summary>
+		private static IRC_Config Slot(string Equation)
 		{
 			IRC_Config Config = new IRC_Config();
 			Config.FillMPSDicoWithDefaultSymbols();
 			Config.VM600.RelayConfig = new RelayConfiguration[1];
 			Config.VM600.RelayConfig[0].RelayNumber = 1;
 			Config.VM600.RelayConfig[0].LogicExpression = Equation.Replace("(", " ( ").Replace(")", " ) ");
-			SyntaxicAnalyser Analyser = new SyntaxicAnalyser(new IRC_Config[] { Config });
+			return Config;
+		}
+
+		/// <summary>The slots checked together; true when the check passes.</summary>
+		private IRC_Config[] Check(bool Expected, params IRC_Config[] Slots)
+		{
+			SyntaxicAnalyser Analyser = new SyntaxicAnalyser(Slots);
 			Analyser.MessageIHMEvent += delegate(string Message, bool Error) { Messages.Add(Message); };
 			Analyser.MessageToRelay += delegate { };
 			Assert.Equal(Expected, Analyser.Analyse());
-			IRC_Config[] Configs = Analyser.GetIRCConfig;
+			return Analyser.GetIRCConfig;
+		}
+
+		/// <summary>A one-relay slot with the default symbols, checked then generated.</summary>
+		private IRC_Config Generate(string Equation, bool Expected)
+		{
+			IRC_Config[] Configs = Check(Expected, Slot(Equation));
 			LIGenerator Generator = new LIGenerator();
 			Generator.MessageIHMEvent += delegate(string Message, bool Error) { Messages.Add(Message); };
 			Generator.GenerateLICode(ref Configs[0]);
@@ -59,6 +72,7 @@ namespace IRC4.Tests
 		[InlineData("((RAW_1 OR RAW_2) AND NOT (RAW_3))", "01110000")]
 		[InlineData("(VOTE (2,(RAW_1),(RAW_2),(RAW_3)))", "00010111")]
 		[InlineData("(RAW_1 # trip on both # AND RAW_2)", "0001")]
+		[InlineData("(VOTE (2,(NOT (RAW_1)),(RAW_2),(RAW_3)))", "00101011")]
 		public void GeneratedCodeComputesTheEquation(string Equation, string Table)
 		{
 			Assert.Equal(Table, TruthTable(Generate(Equation, true)));
@@ -70,12 +84,30 @@ namespace IRC4.Tests
 		[InlineData("RAW_1 AND RAW_2", "Logical Expression must start with \"(\" and end with \")\" ")]
 		[InlineData("(RAW_1 RAW_2)", "Operator Missing : RAW_2")]
 		[InlineData("(VOTE (3,(RAW_1),(RAW_2)))", "Number of Equations doesn't match in VOTE")]
+		[InlineData("(RAW_1 AND)", "Incorrect Syntax (\"Symbol Missing After\") :  RAW_1 AND ")]
 		public void AnalyserErrorsFailTheCheckWithTheirMessage(string Equation, string Message)
 		{
 			IRC_Config Config = Generate(Equation, false);
 			Assert.Contains(Message, Messages);
 			Assert.True(Config.VM600.RelayConfig[0].RelayConfigurationNOK);
 			Assert.Null(Config.VM600.RelayConfig[0].LICodeArray);
+		}
+
+		[Fact]
+		public void ErrorInAnEarlierSlotFailsTheCheck()
+		{
+			IRC_Config[] Configs = Check(false, Slot("(RAW_1 RAW_2)"), Slot("(RAW_1)"));
+			Assert.False(Configs[0].VM600.StatusOK);
+			Assert.True(Configs[1].VM600.StatusOK);
+		}
+
+		[Fact]
+		public void ProgramWithoutEndRelayStopsAtItsLastWord()
+		{
+			IRC_Config Config = Generate("(RAW_1 AND RAW_2)", true);
+			ArrayList Code = Config.VM600.RelayConfig[0].LICodeArray;
+			Code.RemoveAt(Code.Count - 1);
+			Assert.Equal("0001", TruthTable(Config));
 		}
 
 		[Fact]

@@ -78,6 +78,7 @@ namespace IRC4.Analyser
 		public bool Analyse()
 		{
 			bool ErrorOccured=false;
+			bool AnySlotError=false;
 
 			for(int i=0;i<pConfigIRC.Length;i++)pConfigIRC[i].VM600.StatusOK=false;
 
@@ -110,10 +111,11 @@ namespace IRC4.Analyser
 				}
 
 				pConfigIRC[SlotInUse].VM600.StatusOK=!ErrorOccured;
+				AnySlotError|=ErrorOccured;
 				SlotInUse++;
 			}
 
-			return !ErrorOccured;
+			return !AnySlotError;
 
 		}
 
@@ -383,7 +385,7 @@ namespace IRC4.Analyser
 
 				//Sinon test s'il y a un symbole à la fin
 
-			else if(!pConfigIRC[SlotInUse].MPSSymbol.Contains(TabStr[TabStr.Length-1])&pConfigIRC[SlotInUse].LogicOperator.Contains(TabStr[TabStr.Length-1]))
+			else if(TabStr.Length>1&&!pConfigIRC[SlotInUse].MPSSymbol.Contains(TabStr[TabStr.Length-1])&pConfigIRC[SlotInUse].LogicOperator.Contains(TabStr[TabStr.Length-1]))
 			{
 				if(pConfigIRC[SlotInUse].LogicOperator.Contains(TabStr[TabStr.Length-2])&TabStr[TabStr.Length-2]!="NOT")
 				{
@@ -414,12 +416,13 @@ namespace IRC4.Analyser
 			//On remplace les chaine suivant les emplacements
 			//des subequations par la chaine "(@@@@)"
 			//Les ssequations sont de toute façon analysees séparémment
+			//(par position, de la derniere a la premiere, pour ne toucher qu'elles)
 			if(Eq.SubEquations!=null)
 			{
-				for(int j=0;j<Eq.SubEquations.Count;j++)
+				for(int j=Eq.SubEquations.Count-1;j>=0;j--)
 				{
 					LogicEq SsEq=(LogicEq)Eq.SubEquations[j];
-					Eq.Equation=Eq.Equation.Replace(SsEq.Equation,"@@@@");
+					Eq.Equation=Eq.Equation.Remove(SsEq.Start,SsEq.End-SsEq.Start+1).Insert(SsEq.Start,"@@@@");
 				}
 			}
 
@@ -498,6 +501,12 @@ namespace IRC4.Analyser
 			else
 			{
 				MessageIHM("Incorrect Syntax : "+Eq.Equation,true);
+				return false;
+			}
+			//Une equation ne peut pas finir par un operateur
+			if(pConfigIRC[SlotInUse].LogicOperator.Contains(TabStr[TabStr.Length-1]))
+			{
+				MessageIHM("Incorrect Syntax (\"Symbol Missing After\") : "+Eq.Equation,true);
 				return false;
 			}
 			return true;

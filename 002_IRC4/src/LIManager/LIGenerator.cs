@@ -286,9 +286,8 @@ namespace IRC4.LIManager
                     RlyAlreadyExistingInList = false;
                     for (SlotNumber = 0; SlotNumber < TView.Nodes.Count; SlotNumber++)//Test si le relais a déjà été ajouté
                     {
-                        // EndsWith matching means relay 1 also matches a node for relay 11 when
-                        // that node came first.
-                        if (TView.Nodes[SlotNumber].Text.EndsWith(RlyConf.RelayNumber.ToString()))
+                        // The whole node text is compared, so relay 1 does not match relay 11.
+                        if (TView.Nodes[SlotNumber].Text == "Relay N° " + RlyConf.RelayNumber)
                         {
                             RlyAlreadyExistingInList = true;
                             break;
@@ -389,12 +388,14 @@ namespace IRC4.LIManager
                 if (Equation.SubEquations != null)
                 {
                     //On remplace les sous-équations par les symboles @@@@
-                    foreach (LogicEq SousEquation in Equation.SubEquations)
+                    for (int K = Equation.SubEquations.Count - 1; K >= 0; K--)
                     {
-                        // Each sub-equation text is replaced in the parent by the placeholder. The
+                        // Each sub-equation is replaced in the parent by the placeholder at its own
+                        // position, last first, so the same text elsewhere is left alone. The
                         // sub-equation order must match the order the placeholders appear in,
                         // because IndexSousEq takes them in sequence.
-                        Equation.Equation = Equation.Equation.Replace(SousEquation.Equation, CONSTS.SubstEquation);
+                        LogicEq SousEquation = (LogicEq)Equation.SubEquations[K];
+                        Equation.Equation = Equation.Equation.Remove(SousEquation.Start, SousEquation.End - SousEquation.Start + 1).Insert(SousEquation.Start, CONSTS.SubstEquation);
                     }
 
                     //On appelle recursivement MakeLICode avec les sous-équations

@@ -192,6 +192,10 @@ namespace IRC4.MC9S12
 
             do
             {
+                // A program shorter than 512 words with no ENDRLY ends at its last word.
+                if (J >= BufferRLY.Length)
+                    break;
+
                 Buffer = BufferRLY[J];
                 Instruction = (byte)((Buffer >> 8) & 0xFF);
                 Argument = (byte)(Buffer & 0xFF);
@@ -301,8 +305,13 @@ namespace IRC4.MC9S12
                         break;
 
                     case NENDEQ:
-                        IdxEq--;
                         if (SwitchOnVote)
+                            IdxEqVOTE--;
+                        else
+                            IdxEq--;
+
+                        // Same depth rule as ENDEQ.
+                        if (IdxEqVOTE == 0 & SwitchOnVote)
                             EndEqVOTE(true);
                         else
                             EndEq(true);
