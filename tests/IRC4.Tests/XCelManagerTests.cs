@@ -39,6 +39,8 @@ namespace IRC4.Tests
 			Assert.Equal(25, Relays[6].ConfTime);
 			Assert.Equal(" ( DB ) ", Relays[5].LogicExpression);
 			Assert.Equal(" ( RAW_12 OR RAW_13 ) ", Configs[1].VM600.RelayConfig[0].LogicExpression);
+			// 0.29 s, whose product by 100 falls just below 29 in double.
+			Assert.Equal(29, Configs[1].VM600.RelayConfig[2].ConfTime);
 		}
 
 		[Fact]

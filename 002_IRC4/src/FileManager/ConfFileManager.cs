@@ -60,13 +60,14 @@ namespace IRC4.FileManager
 	
 					MessageIHM("Saving Configuration Structure...",false);
 
-					FileStream MyFile=new FileStream(saveFileDialog.FileName,FileMode.Create);
+					using(FileStream MyFile=new FileStream(saveFileDialog.FileName,FileMode.Create))
+					{
+						SoapFormatter MyFormatter=new SoapFormatter();
 				
-					SoapFormatter MyFormatter=new SoapFormatter();
+						MyFormatter.Serialize(MyFile,ConfigIRC);
 				
-					MyFormatter.Serialize(MyFile,ConfigIRC);
-				
-					MyFile.Close();
+						MyFile.Close();
+					}
 				
 					MessageIHM("Configuration Saved.",false);
 
@@ -99,17 +100,19 @@ namespace IRC4.FileManager
 				{
 					MessageIHM("Importing Configuration Structure...",false);
 
-					FileStream MyFile=new FileStream(OpenFile.FileName,FileMode.Open,FileAccess.Read);
-				
-					SoapFormatter MyFormatter=new SoapFormatter();
+					using(FileStream MyFile=new FileStream(OpenFile.FileName,FileMode.Open,FileAccess.Read))
+					{
+						SoapFormatter MyFormatter=new SoapFormatter();
+						MyFormatter.Binder=new ConfigurationBinder();
 
-					//Process pour récuperer
-					pConfigIRC=(IRC_Config[])MyFormatter.Deserialize(MyFile);
+						//Process pour récuperer
+						pConfigIRC=(IRC_Config[])MyFormatter.Deserialize(MyFile);
 
-					//Process pour passer la structure obtenue comme paramètre par référence
-					ConfigIRC=pConfigIRC;
+						//Process pour passer la structure obtenue comme paramètre par référence
+						ConfigIRC=pConfigIRC;
 
-					MyFile.Close();
+						MyFile.Close();
+					}
 
 					MessageIHM("Configuration Structure Successfull Imported.",false);
 
@@ -136,6 +139,23 @@ namespace IRC4.FileManager
 			m_MessageIHMEvent(Message,Error);
 			//Mise a jour des fenetre
 			Application.DoEvents();
+		}
+
+		/// <summary>
+		/// Lets the reader build only the configuration's own structures and the framework types
+		/// they hold (lists, strings, numbers and arrays of these); any other type refuses the file.
+		/// </summary>
+		private class ConfigurationBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			public override Type BindToType(string assemblyName,string typeName)
+			{
+				Type Found=Type.GetType(typeName+", "+assemblyName);
+				Type Element=Found;
+				while(Element!=null&&Element.IsArray)Element=Element.GetElementType();
+				if(Element==null||!(Element.Namespace=="IRC4.Structures"||Element.IsPrimitive||Element==typeof(string)||Element==typeof(object)||Element==typeof(System.Collections.ArrayList)))
+					throw new System.Runtime.Serialization.SerializationException("Type not allowed in a configuration file : "+typeName);
+				return Found;
+			}
 		}
 
 		#endregion

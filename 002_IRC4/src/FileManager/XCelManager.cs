@@ -218,6 +218,8 @@ namespace IRC4.FileManager
                 if (Excel_App != null)
                     Excel_App.Quit();
                 Excel_App = null;
+                Excel_WorkSheet = null;
+                Excel_WorkBook = null;
                 System.GC.Collect();
             }
 
@@ -314,7 +316,7 @@ namespace IRC4.FileManager
                 Imp = LIG + 19 * IdxIRCBoard;
                 if (TableauExcel.GetValue(i + 1, 1) == null)
                 {
-                    MessageIHM((String)pConfigIRC[IdxIRCBoard].VM600.HeaderExcel.GetValue(1, i + 1) + " Row " + Imp + " incorrect.", true);
+                    MessageIHM((String)pConfigIRC[IdxIRCBoard].VM600.HeaderExcel.GetValue(1, 1) + " Row " + Imp + " incorrect.", true);
                     return false;
                 }
 
@@ -344,7 +346,7 @@ namespace IRC4.FileManager
                     }
 
                 }
-                else { MessageIHM("Incorrect " + (String)pConfigIRC[IdxIRCBoard].VM600.HeaderExcel.GetValue(1, i + 1) + " Format, Row " + Imp, true); return false; }
+                else { MessageIHM("Incorrect " + (String)pConfigIRC[IdxIRCBoard].VM600.HeaderExcel.GetValue(1, 1) + " Format, Row " + Imp, true); return false; }
 
 
                 // Analyse le format Output Tag
@@ -403,12 +405,14 @@ namespace IRC4.FileManager
                         {
                             // The cell is in seconds and is stored in hundredths. 0.25 s gives 25,
                             // and the allowed range 0 to 1 s gives 0 to 100, which fits in a byte.
-                            // The cast drops fractions below a hundredth, so 0.257 gives 25. Text
-                            // that is not a number throws and gets the same range message.
+                            // The cast drops fractions below a hundredth, so 0.257 gives 25; going
+                            // through decimal (15 digits) first keeps 0.29 * 100, just below 29 in
+                            // double, at 29. Text that is not a number throws and gets the same
+                            // range message.
                             double ConfTimeValue = Convert.ToDouble(TableauExcel.GetValue(i + 1, 4).ToString()) * 100;
                             if (ConfTimeValue < 0 || ConfTimeValue > 100)
                                 throw (new Exception("Invalid Conf Time Range"));
-                            pConfigIRC[IdxIRCBoard].VM600.RelayConfig[i].ConfTime = (Byte)ConfTimeValue;
+                            pConfigIRC[IdxIRCBoard].VM600.RelayConfig[i].ConfTime = (Byte)(decimal)ConfTimeValue;
                         }
                         catch { MessageIHM("CONF TIME Range Error (must be from 0 to 1s), Row " + Imp, true); return false; }
                     }
