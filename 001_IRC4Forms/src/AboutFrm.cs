@@ -53,6 +53,9 @@ namespace IRC4.Forms
 
 			// The main module is the executable, so this shows the program's own product version.
 			Lbl_HMIVersion.Text = awardproc[0].MainModule.FileVersionInfo.ProductVersion;
+
+			foreach (Process proc in awardproc)
+				proc.Dispose();
 		}
 
 		/// <summary>

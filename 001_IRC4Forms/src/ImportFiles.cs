@@ -260,6 +260,8 @@ namespace IRC4.Forms
                     // This replaces the array given to the constructor, so callers must read
                     // GetIRCConfig rather than keep their own reference.
                     pConfigIRC = VM600Extractor.GetIRC4ConfigArray;
+                    // The new boards have no rack data yet, so Ok waits for the rack file again.
+                    BtnOk.Enabled = false;
 
                     for (int i = 0; i < pConfigIRC.Length; i++)
                         VM600Extractor_MessageIHMEvent("IRC4 Board Slot " + pConfigIRC[i].VM600.SlotNumber.ToString() + " Configuration Imported.", false);

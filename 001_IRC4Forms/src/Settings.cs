@@ -440,6 +440,7 @@ namespace IRC4.Forms
             // 
             // CmbSerialPort
             // 
+            this.CmbSerialPort.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.CmbSerialPort.Location = new System.Drawing.Point(240, 104);
             this.CmbSerialPort.Name = "CmbSerialPort";
             this.CmbSerialPort.Size = new System.Drawing.Size(64, 21);
@@ -503,7 +504,10 @@ namespace IRC4.Forms
 			// Update throws ArgumentOutOfRangeException when a key is absent, so the configuration
 			// file must already hold all four keys. Because the throw comes before the in-memory
 			// assignments and Save, a missing key leaves both the file and the running settings
-			// unchanged.
+			// unchanged. Item throws the same way, so every key is looked up before the first
+			// Update changes the document.
+			foreach (string Key in new string[] { "MPSDefaultDirectory", "VM600DefaultDirectory", "SerialPort", "AdvancedMode" })
+				ConfManager.Item(Key);
 			ConfManager.Update("MPSDefaultDirectory", this.DefaultRackDir);
 			ConfManager.Update("VM600DefaultDirectory", this.DefaultVM600Dir);
 

@@ -152,22 +152,32 @@ namespace IRC4.Forms
                 Results[pR].PatternArray = new ArrayList();
                 Results[pR].UsedSymbol = new ArrayList();
             }
-            PBarAll.Minimum = 0;
-            PBarAll.Maximum = pConfigIRC.VM600.RelayConfig.Length;
-            PBarAll.Value = 0;
-            PbarRelay.Minimum = 0;
-            PbarRelay.Value = 0;
+            // The controls belong to the UI thread, so this worker changes them through Invoke.
+            this.Invoke((MethodInvoker)delegate
+            {
+                PBarAll.Minimum = 0;
+                PBarAll.Maximum = pConfigIRC.VM600.RelayConfig.Length;
+                PBarAll.Value = 0;
+                PbarRelay.Minimum = 0;
+                PbarRelay.Value = 0;
+            });
             for (int i = 0; i < pConfigIRC.VM600.RelayConfig.Length; i++)
             {
                 RelayConfiguration CurrentRelay = pConfigIRC.VM600.RelayConfig[i];
-                // A relay with no LI code array ends the whole run here: no file dialog is shown
-                // and the form stays open.
+                // A relay with no LI code array ends the whole run here: no file is written and
+                // the form closes.
                 if (CurrentRelay.LICodeArray == null)
+                {
+                    System.Windows.Forms.MessageBox.Show("Relay " + CurrentRelay.RelayNumber.ToString() +
+                                                " : No LI Code, Generate It First!"
+                                                , "Test Pattern", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    this.BeginInvoke((MethodInvoker)delegate { this.Close(); });
                     return;
+                }
                 // Skipped relays still advance the overall bar so it reaches its Maximum.
                 if (CurrentRelay.NotUsed || CurrentRelay.UsedSymbols == null || CurrentRelay.UsedSymbols.Count == 0)
                 {
-                    PBarAll.Value += 1;
+                    this.Invoke((MethodInvoker)delegate { PBarAll.Value += 1; });
                     continue;
                 }
                 // A relay over 32 symbols is skipped without advancing the overall bar.
@@ -181,20 +191,26 @@ namespace IRC4.Forms
                 // n symbols give 2^n combinations, e.g. 3 symbols give 8 (s = 0..7). 32 symbols
                 // give 4294967296, above int.MaxValue, so the bar Maximum is clamped.
                 long NumberOfPattern = (long)(Math.Pow(2, CurrentRelay.UsedSymbols.Count));
-                if (NumberOfPattern > int.MaxValue)
+                this.Invoke((MethodInvoker)delegate
                 {
-                    PbarRelay.Maximum = int.MaxValue;
-                }
-                else
-                {
-                    PbarRelay.Maximum = (int)NumberOfPattern;
-                }
+                    if (NumberOfPattern > int.MaxValue)
+                    {
+                        PbarRelay.Maximum = int.MaxValue;
+                    }
+                    else
+                    {
+                        PbarRelay.Maximum = (int)NumberOfPattern;
+                    }
+                });
                 char[] TestPattern = new char[CurrentRelay.UsedSymbols.Count];
 
                 for (long s = 0; s < NumberOfPattern; s++)
                 {
-                    LblStatus.Text = "Relay " + CurrentRelay.RelayNumber.ToString() + " : Compute Pattern " + Convert.ToString(s + 1) + " / " + NumberOfPattern;
-                    LblStatus.Refresh();
+                    this.Invoke((MethodInvoker)delegate
+                    {
+                        LblStatus.Text = "Relay " + CurrentRelay.RelayNumber.ToString() + " : Compute Pattern " + Convert.ToString(s + 1) + " / " + NumberOfPattern;
+                        LblStatus.Refresh();
+                    });
                     Thread.Sleep(0);
                     // Example with 3 symbols and s = 6: "110", padded to "110", reversed to "011".
                     // After the reverse, character j is bit j of s, and it drives UsedSymbols[j].
@@ -227,14 +243,17 @@ namespace IRC4.Forms
                         FlagPatternFound = false;
                     }
                     // s + 1 reaches 2^32 for 32 symbols. Clamping keeps Value within Maximum.
-                    if (s + 1 > int.MaxValue)
+                    this.Invoke((MethodInvoker)delegate
                     {
-                        PbarRelay.Value = int.MaxValue;
-                    }
-                    else
-                    {
-                        PbarRelay.Value = (int)(s + 1);
-                    }
+                        if (s + 1 > int.MaxValue)
+                        {
+                            PbarRelay.Value = int.MaxValue;
+                        }
+                        else
+                        {
+                            PbarRelay.Value = (int)(s + 1);
+                        }
+                    });
                     if (FlagPatternFound)
                     {
                         // Applies the same pair test to every other used relay with the same
@@ -282,19 +301,23 @@ namespace IRC4.Forms
                         Relaysymbole[l] = '-';
                     }
                 }
-                PBarAll.Value += 1;
+                this.Invoke((MethodInvoker)delegate { PBarAll.Value += 1; });
             }
-            //**************Generating File***********************
-            SaveFileDialog FileDialogBox = new SaveFileDialog();
-            FileDialogBox.Filter = "CSV File (*.csv)|*.csv";
-            FileDialogBox.Title = "Test Pattern File...";
-            if (FileDialogBox.ShowDialog() == DialogResult.OK)
+            // The file dialog needs the UI thread; this worker ends while it is shown.
+            this.BeginInvoke((MethodInvoker)delegate
             {
-                PatternFileGenerator Generator = new PatternFileGenerator(FileDialogBox.FileName);
-                Generator.CreatePatternFile(Results);
-            }
-            //****************************************************        
-            this.Close();
+                //**************Generating File***********************
+                SaveFileDialog FileDialogBox = new SaveFileDialog();
+                FileDialogBox.Filter = "CSV File (*.csv)|*.csv";
+                FileDialogBox.Title = "Test Pattern File...";
+                if (FileDialogBox.ShowDialog() == DialogResult.OK)
+                {
+                    PatternFileGenerator Generator = new PatternFileGenerator(FileDialogBox.FileName);
+                    Generator.CreatePatternFile(Results);
+                }
+                //****************************************************        
+                this.Close();
+            });
         }
 
         private void TestPattern_Load(object sender, System.EventArgs e)
@@ -316,6 +339,19 @@ namespace IRC4.Forms
                 PatternGeneratorTask.Join();
             }
             this.Close();
+        }
+
+        /// <summary>
+        /// However the form is closed, the close box included, the worker stops with it.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            if (PatternGeneratorTask != null && PatternGeneratorTask.IsAlive)
+            {
+                PatternGeneratorTask.Abort();
+                PatternGeneratorTask.Join();
+            }
+            base.OnClosed(e);
         }
 	}
 }
