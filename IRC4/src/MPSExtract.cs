@@ -12,18 +12,16 @@ public partial class MPSExtract
     private bool InvertedOCBusFirstOne;
     private bCentralOCModule OCBusInvertedArray = new bCentralOCModule();
     private bRawModule RawBusInvertedArray = new bRawModule();
-    private ArrayList OCBbusInvertedMAP = new ArrayList();
+    private ArrayList OCBusInvertedMAP = new ArrayList();
     private ArrayList RawBusInvertedMAP = new ArrayList();
     public unsafe int ReadRackFile(string Fichier)
 {
-sbyte* ptr = null;
 if (File.Exists(Fichier))
 {
-ptr = (sbyte*)Marshal.StringToHGlobalAnsi(Fichier).ToPointer();
-this.pRack = ReadRack(ptr);
-IntPtr hglobal = new IntPtr((void*)ptr);
+sbyte* fileName = (sbyte*)Marshal.StringToHGlobalAnsi(Fichier);
+this.pRack = ReadRack(fileName);
 // ReadRack must not keep this pointer, because the ANSI copy is freed right after the call.
-Marshal.FreeHGlobal(hglobal);
+Marshal.FreeHGlobal((IntPtr)fileName);
 return 0;
 }
 else
@@ -32,10 +30,9 @@ else
 return 1;
 }
 }
-[return: MarshalAs(UnmanagedType.U1)]
 private unsafe bool AnyAmcOC(tAMC* amc) {
 int i = 0;
-int* inhibitWord = (int*)((byte*)amc + 16);
+int* inhibitWord = amc->Inhibit;
 do
 {
 // A set sign bit in any of the 16 words from offset 16 returns true.
@@ -49,15 +46,13 @@ inhibitWord = inhibitWord + 1;
 while (i < 16);
 return false;
 }
-[return: MarshalAs(UnmanagedType.U1)]
 private unsafe bool AnyMpcOC(sMPC* mpc) {
 int i = 0;
-int* reasonWord = (int*)((byte*)mpc + 4692);
+int* reasonWord = mpc->Reason;
 do
 {
-int reason = *reasonWord;
 // A value from 4 to 19 inclusive in any of the 99 words returns true.
-if (reason >= 4 && reason <= 19)
+if (*reasonWord >= 4 && *reasonWord <= 19)
 {
 return true;
 }
@@ -70,49 +65,49 @@ return false;
 private unsafe void DisplayRawBus(sRackInfo* rackInfo, uSlotInfo* slotInfo) {
 int i = 0;
 byte* slotFound = (byte*)rackInfo + 8214;
-int* rawExside = (int*)((byte*)rackInfo + 1796);
+int* rawExside = rackInfo->RawExside;
 do
 {
 if (*rawExside == 1)
 {
 // For example, i=3 gives 6, plus 1 below 32, so 7; i=35 gives 6.
-int num = i % 8 << 1;
+int output = i % 8 << 1;
 if (i < 32)
 {
-num = num + 1;
+output = output + 1;
 }
-int num2 = 0;
+int slot = 0;
 byte* slotData = (byte*)slotInfo + 196608;
 byte* slotType = (byte*)rackInfo + 504;
 do
 {
 // Both the slot's found byte and the byte 4 before its type word must be nonzero.
-if (slotFound[num2] != 0 && *(slotType - 4) != 0)
+if (slotFound[slot] != 0 && *(slotType - 4) != 0)
 {
 int type = *(int*)slotType;
 if (type == 10)
 {
-DecodeAMC((uint)(*(int*)(slotData + num * 4 + 80)), (tAMC*)slotData, i, false);
+DecodeAMC(((tAMC*)slotData)->Output[output], (tAMC*)slotData, i, false);
 }
 else if (type == 19)
 {
-DecodeMPC((sMPC*)slotData, num, true, i);
+DecodeMPC((sMPC*)slotData, output, true, i);
 }
 else if (type == 2)
 {
-DecodeMPC((sMPC*)slotData, num, true, i);
+DecodeMPC((sMPC*)slotData, output, true, i);
 }
 }
-num2 = num2 + 1;
+slot = slot + 1;
 slotType = slotType + 72;
 slotData = slotData + 65536;
 }
-while (num2 < 12);
+while (slot < 12);
 }
 i = i + 1;
 rawExside = rawExside + 1;
 slotFound = slotFound + 36;
 }
-while ((uint)i < 64u);
+while (i < 64);
 }
 }

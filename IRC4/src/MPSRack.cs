@@ -99,11 +99,11 @@ public partial class MPSExtract
 
     /// <summary>
     /// Names raw line (isRaw true) or OC line (isRaw false) `line` after the MPC4; bit 0 of
-    /// State[num] is its normal state.
+    /// State[output] is its normal state.
     /// </summary>
-    private unsafe void DecodeMPC(sMPC* mpc, int num, bool isRaw, int line)
+    private unsafe void DecodeMPC(sMPC* mpc, int output, bool isRaw, int line)
     {
-        NameLine(ModuleName(mpc->Name), line, !isRaw, (mpc->State[num] & 1) != 0);
+        NameLine(ModuleName(mpc->Name), line, !isRaw, (mpc->State[output] & 1) != 0);
     }
 
     /// <summary>
@@ -183,8 +183,8 @@ public partial class MPSExtract
 
     public ArrayList GetOCBusInvertedMAP()
     {
-        OCBbusInvertedMAP = InvertedLines(OCBusInvertedArray.Inverted);
-        return OCBbusInvertedMAP;
+        OCBusInvertedMAP = InvertedLines(OCBusInvertedArray.Inverted);
+        return OCBusInvertedMAP;
     }
 
     public ArrayList GetRawBusInvertedMAP()
