@@ -229,7 +229,7 @@ namespace IRC4.LIManager
             String DisplayValue;
             int SizeCodeLI;
             bool RlyAlreadyExistingInList;
-            int SlotNumber;
+            int RelayNode;
 
             // Relays sharing a number, one LOGIC and one RESET, are grouped under one "Relay N°"
             // node.
@@ -249,7 +249,7 @@ namespace IRC4.LIManager
                 TreeNode MainNode = new TreeNode();
 
                 MainNode.Nodes.Add("Output Tag : " + RlyConf.OutputTag);
-                if (RlyConf.LogicType == 0)
+                if (RlyConf.LogicType == LogicalType.RLY_LOGIC)
                 {
                     DisplayValue = "LOGIC";
 
@@ -284,10 +284,10 @@ namespace IRC4.LIManager
                 if (TView.Nodes.Count != 0)
                 {
                     RlyAlreadyExistingInList = false;
-                    for (SlotNumber = 0; SlotNumber < TView.Nodes.Count; SlotNumber++)//Test si le relais a déjà été ajouté
+                    for (RelayNode = 0; RelayNode < TView.Nodes.Count; RelayNode++)//Test si le relais a déjà été ajouté
                     {
                         // The whole node text is compared, so relay 1 does not match relay 11.
-                        if (TView.Nodes[SlotNumber].Text == "Relay N° " + RlyConf.RelayNumber)
+                        if (TView.Nodes[RelayNode].Text == "Relay N° " + RlyConf.RelayNumber)
                         {
                             RlyAlreadyExistingInList = true;
                             break;
@@ -297,7 +297,7 @@ namespace IRC4.LIManager
                     //ajout dans structure arbre
                     if (RlyAlreadyExistingInList)
                     {
-                        TView.Nodes[SlotNumber].Nodes.Add(MainNode);
+                        TView.Nodes[RelayNode].Nodes.Add(MainNode);
                     }
                     else
                     {
@@ -701,34 +701,34 @@ namespace IRC4.LIManager
                     {
                         // Rebuilds text from the opcodes: bit 7 of the header gives logic or reset
                         // and the low 7 bits give the number, the reverse of GenerateLICode.
-                        case 1://Header
+                        case BEGINRLY://Header
                             ConfigIRC.VM600.RelayConfig[I].RelayNumber = (byte)(LI.Argument & 0x7f);
                             if ((LI.Argument & 0x80) == 0)
                                 ConfigIRC.VM600.RelayConfig[I].LogicType = LogicalType.RLY_RESET;
                             else
                                 ConfigIRC.VM600.RelayConfig[I].LogicType = LogicalType.RLY_LOGIC;
                             break;
-                        case 2://LDA
+                        case LDA:
                             // Arguments index MPSSymbol, so FillMPSDictionnary must run first, as
                             // ReverseGeneration does.
                             LogicExpr += (string)MPSSymbol[LI.Argument];
                             break;
-                        case 3://LDAN
+                        case LDAN:
                             LogicExpr += " NOT " + (string)MPSSymbol[LI.Argument];
                             break;
-                        case 4://AND
+                        case AND:
                             LogicExpr += " AND " + (string)MPSSymbol[LI.Argument];
                             break;
-                        case 5://NAND
+                        case NAND:
                             LogicExpr += " AND NOT " + (string)MPSSymbol[LI.Argument];
                             break;
-                        case 6://OR
+                        case OR:
                             LogicExpr += " OR " + (string)MPSSymbol[LI.Argument];
                             break;
-                        case 7://NOR
+                        case NOR:
                             LogicExpr += " OR NOT " + (string)MPSSymbol[LI.Argument];
                             break;
-                        case 8://Début équation
+                        case BEGINEQ://Début équation
                             LogicExpr += "(";
 
                             if (!IsVote)
@@ -746,7 +746,7 @@ namespace IRC4.LIManager
                             }
 
                             break;
-                        case 9://Fin équation
+                        case ENDEQ://Fin équation
                             LogicExpr += ")";
 
                             if (IsVote)
@@ -759,16 +759,16 @@ namespace IRC4.LIManager
                             }
 
                             break;
-                        case 10://Début vote
+                        case BEGINVOTE://Début vote
                             LogicExpr += " VOTE (" + LI.Argument.ToString() + ",";
                             IsVote = true;
                             break;
-                        case 11://Fin vote
+                        case ENDVOTE://Fin vote
                             LogicExpr = LogicExpr.Remove(LogicExpr.Length - 1, 1);
                             LogicExpr += ")";
                             IsVote = false;
                             break;
-                        case 12://ANDEQ - Et d'une equation
+                        case ANDEQ://Et d'une equation
                             if (!IsVote)
                             {
                                 if (VoteBegin == 0)
@@ -806,7 +806,7 @@ namespace IRC4.LIManager
                             }
 
                                 break;
-                        case 13://OREQ - Ou d'une équation
+                        case OREQ://Ou d'une équation
                             if (!IsVote)
                             {
                                 if (VoteBegin == 0)
@@ -839,13 +839,13 @@ namespace IRC4.LIManager
                             }
 
                             break;
-                        case 14://NENDEQ - Fin d'une équation NOT
+                        case NENDEQ://Fin d'une équation NOT
                             LogicExpr += ")";
                             if (!IsVote)
                             {
                                 // The position after NOT is kept for one word, so a directly
-                                // following ANDEQ or OREQ goes in front of that group; line 797
-                                // clears it after any other word.
+                                // following ANDEQ or OREQ goes in front of that group; the check
+                                // after the switch clears it after any other word.
                                 VoteBegin = (int)ParamStart.Peek();
                                 LogicExpr = LogicExpr.Insert(GetStackPosition(ref ParamStart, 5), " NOT ");
                             }
@@ -855,16 +855,16 @@ namespace IRC4.LIManager
                                 LogicExpr = LogicExpr.Insert(GetStackPosition(ref ParamStartSousExp, 5), " NOT ");
                             }
                             break;
-                        case 16://Temps de retombée activation
+                        case CONFTIME://Temps de retombée activation
                             ConfigIRC.VM600.RelayConfig[I].ConfTime = LI.Argument;
                             break;
-                        case 17://Latch
+                        case LATCH:
                             if (LI.Argument == 0)
                                 ConfigIRC.VM600.RelayConfig[I].Latch = false;
                             else
                                 ConfigIRC.VM600.RelayConfig[I].Latch = true;
                             break;
-                        case 18://Inverteur
+                        case INVERTER:
                             if (LI.Argument == 0)
                                 ConfigIRC.VM600.RelayConfig[I].RLY_INV = false;
                             else
@@ -873,7 +873,7 @@ namespace IRC4.LIManager
                     }
 
 
-                    if (VoteBegin != 0 && LI.Instruction != 14)
+                    if (VoteBegin != 0 && LI.Instruction != NENDEQ)
                         VoteBegin = 0;
                 }
 
