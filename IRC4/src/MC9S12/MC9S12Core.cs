@@ -274,7 +274,7 @@ namespace IRC4.MC9S12
                     case BEGINVOTE:
                         // The argument is the minimum count of true members; ENDVOTE loads the
                         // result into A.
-                        NbVOTEOk = (byte)Argument;
+                        NbVOTEOk = Argument;
                         SwitchOnVote = true;
                         NbEqVoteOk = 0;
                         break;

@@ -541,13 +541,13 @@ namespace IRC4.SerialLink
 							case RxState.Checking_CRC:
 								
 								IRC4.CRC.Crc16Ccitt CRC16_Ccitt = new IRC4.CRC.Crc16Ccitt();
-								byte _ByteLowCRC = (byte)Buffer[Buffer.Count - 2];
-								byte _ByteHighCRC = (byte)Buffer[Buffer.Count - 1];
+								byte _ByteHighCRC = (byte)Buffer[Buffer.Count - 2];
+								byte _ByteLowCRC = (byte)Buffer[Buffer.Count - 1];
 								// The last two received bytes are compared with
 								// ComputeChecksumBytes over everything before them, in that order.
 								byte[] ComputedCRC = CRC16_Ccitt.ComputeChecksumBytes((byte[])(Buffer.GetRange(0,Buffer.Count - 2).ToArray(typeof(byte))));
 
-								if ((ComputedCRC[0] == _ByteLowCRC) & (ComputedCRC[1] == _ByteHighCRC))
+								if ((ComputedCRC[0] == _ByteHighCRC) & (ComputedCRC[1] == _ByteLowCRC))
 								{   //CRC OK
 									Step = RxState.CheckDuplicatedFrame;
 								}

@@ -408,7 +408,7 @@ namespace IRC4.SerialLink
                     break;
             }
 
-            Buffer[0] = (byte)RelayRegister;
+            Buffer[0] = RelayRegister;
             // The length counts bytes rather than words, so it is twice the LI word count.
             ushort LICodeSize = (ushort)(RelayConfig.LICodeArray.Count * 2);
             Buffer[1] = (byte)((LICodeSize >> 8) & 0xFF);
@@ -442,7 +442,7 @@ namespace IRC4.SerialLink
                     break;
             }
 
-            Buffer[0] = (byte)RelayRegister;
+            Buffer[0] = RelayRegister;
             Layer6Frame L6Frame = new Layer6Frame(IRC4Protocol.typ.Command, IRC4Protocol.di.Configuration, IRC4Protocol.rw.Read, IRC4Protocol.err.NoErrorDone, Buffer);
             return L6Frame;
         }
@@ -514,7 +514,7 @@ namespace IRC4.SerialLink
 
             if (Result.TxStatus == IRC4Protocol.TxResult.TxOK)
             {
-                if ((byte)Error == (byte)0)
+                if ((byte)Error == 0)
                 {
                     // The transfer mode acknowledge is accepted with function code 0, not
                     // TransferMode.
@@ -586,7 +586,7 @@ namespace IRC4.SerialLink
                             tmpLDRCode[i].Argument    = ReceivedFrame.Data[2 * i + 3 + 1];
                         }
 
-                        Result.Status = Error; ;     // Acknowledge received, all parameters correct
+                        Result.Status = Error;     // Acknowledge received, all parameters correct
                         Result.RelayConfigurationByte = tmpRelNumber;
                         Result.LICodeSize = tmpLDRsize;
                         Result.LICodeData = tmpLDRCode;
