@@ -422,7 +422,7 @@ namespace IRC4.Analyser
 				for(int j=Eq.SubEquations.Count-1;j>=0;j--)
 				{
 					LogicEq SsEq=(LogicEq)Eq.SubEquations[j];
-					Eq.Equation=Eq.Equation.Remove(SsEq.Start,SsEq.End-SsEq.Start+1).Insert(SsEq.Start,"@@@@");
+					Eq.Equation=Eq.Equation.Remove(SsEq.Start,SsEq.End-SsEq.Start+1).Insert(SsEq.Start,CONSTS.SubstEquation);
 				}
 			}
 
@@ -433,7 +433,7 @@ namespace IRC4.Analyser
 			RemoveEmptyString(ref TabStr);
 			if(TabStr.Length==1)
 			{
-				if(!(pConfigIRC[SlotInUse].MPSSymbol.Contains(TabStr[0])|TabStr[0]=="(@@@@)"))
+				if(!(pConfigIRC[SlotInUse].MPSSymbol.Contains(TabStr[0])|TabStr[0]=="("+CONSTS.SubstEquation+")"))
 				{
 					MessageIHM("Symbol Unknown : "+TabStr[0],true);
 					return false;
@@ -447,7 +447,7 @@ namespace IRC4.Analyser
 					MessageIHM("Operator Missing : "+TabStr[1],true);
 					return false;
 				}
-				if(TabStr[0]=="NOT"&!(pConfigIRC[SlotInUse].MPSSymbol.Contains(TabStr[1])==FindAnythingWrong)&TabStr[1]!="(@@@@)")
+				if(TabStr[0]=="NOT"&!(pConfigIRC[SlotInUse].MPSSymbol.Contains(TabStr[1])==FindAnythingWrong)&TabStr[1]!="("+CONSTS.SubstEquation+")")
 				{
 					MessageIHM("Unknown Symbol : "+TabStr[1],true);
 					return false;
@@ -466,7 +466,7 @@ namespace IRC4.Analyser
 				{
 					if(i==0)
 					{
-						if(!(pConfigIRC[SlotInUse].MPSSymbol.Contains(TabStr[i])==FindAnythingWrong)&TabStr[i]!="NOT"&TabStr[i]!="VOTE"&TabStr[i]!="(@@@@)")
+						if(!(pConfigIRC[SlotInUse].MPSSymbol.Contains(TabStr[i])==FindAnythingWrong)&TabStr[i]!="NOT"&TabStr[i]!="VOTE"&TabStr[i]!="("+CONSTS.SubstEquation+")")
 						{
 							MessageIHM("Incorrect Syntax (\"NOT, VOTE or Symbol Missing\") : "+Eq.Equation,true);
 							return false;
@@ -484,12 +484,12 @@ namespace IRC4.Analyser
 							MessageIHM("Incorrect Syntax (\"Operator Missing Before\") : "+Eq.Equation,true);
 							return false;
 						}
-						if(TabStr[i]!="NOT"&pConfigIRC[SlotInUse].LogicOperator.Contains(TabStr[i])&!(pConfigIRC[SlotInUse].MPSSymbol.Contains(TabStr[i-1])==FindAnythingWrong)&TabStr[i-1]!="(@@@@)")
+						if(TabStr[i]!="NOT"&pConfigIRC[SlotInUse].LogicOperator.Contains(TabStr[i])&!(pConfigIRC[SlotInUse].MPSSymbol.Contains(TabStr[i-1])==FindAnythingWrong)&TabStr[i-1]!="("+CONSTS.SubstEquation+")")
 						{
 							MessageIHM("Incorrect Syntax (\"Symbol Missing Before\") : "+Eq.Equation,true);
 							return false;
 						}
-						if(TabStr[i]=="(@@@@)"&!pConfigIRC[SlotInUse].LogicOperator.Contains(TabStr[i-1]))
+						if(TabStr[i]=="("+CONSTS.SubstEquation+")"&!pConfigIRC[SlotInUse].LogicOperator.Contains(TabStr[i-1]))
 						{
 							MessageIHM("Incorrect Syntax (\"Operator Missing Before SubEquation\") : "+Eq.Equation,true);
 							return false;

@@ -74,7 +74,7 @@ namespace IRC4.FileManager
                 MessageIHM("Extracting IRC Relays worksheet.", false);
 
                 // On Recupère la feuile de calcul "IRC Relays"
-                Excel_WorkSheet = GetWorkSheet(Excel_WorkBook.Sheets, "IRC Relays");
+                Excel_WorkSheet = GetWorkSheet(Excel_WorkBook.Sheets, CONSTS.RelayWorkSheet);
 
                 if (Excel_WorkSheet == null)
                 {
@@ -86,7 +86,7 @@ namespace IRC4.FileManager
                 ArrayList ArlIRCBoardNum = new ArrayList();
 
 
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < CONSTS.MaxIRCBoard; i++)
                 {
 
                     try
@@ -95,9 +95,9 @@ namespace IRC4.FileManager
                         // are scanned. An empty cell makes Value2 null, so ToString throws and the
                         // catch below ends the scan.
                         String IRCData = ((Excel.Range)Excel_WorkSheet.Cells[1 + i * 19, 1]).Value2.ToString();
-                        if (IRCData.StartsWith("Relay configuration IRC SLOT"))
+                        if (IRCData.StartsWith(CONSTS.IRCSlot_Text))
                         {
-                            IRCData = IRCData.Replace("Relay configuration IRC SLOT", "");
+                            IRCData = IRCData.Replace(CONSTS.IRCSlot_Text, "");
                             // Each slot number may appear only once, and a duplicate rejects the
                             // whole file.
                             if (ArlIRCBoardNum.Count == 0 || !ArlIRCBoardNum.Contains(IRCData))
@@ -151,7 +151,7 @@ namespace IRC4.FileManager
                 // Recherche Headers Excel
 
                 // Recherche les Header ("HEADER SET")
-                Excel.Range R = Excel_WorkSheet.get_Range("A" + (2).ToString(), "F" + (2).ToString());
+                Excel.Range R = Excel_WorkSheet.get_Range(CONSTS.StartCol + CONSTS.HeaderRow, CONSTS.EndCol + CONSTS.HeaderRow);
 
                 for (int i = 0; i < pConfigIRC.Length; i++)
                     // Recupère les Headers
@@ -165,7 +165,7 @@ namespace IRC4.FileManager
                     // Each slot occupies a block of 19 rows and only its 16 data rows are read,
                     // 3+19i to 19i+18. For the second slot (i = 1) that is A22:F37, six columns A
                     // to F.
-                    R = Excel_WorkSheet.get_Range("A" + Convert.ToString((3 + i * 19)), "F" + Convert.ToString((18 * (i + 1) + i)));
+                    R = Excel_WorkSheet.get_Range(CONSTS.StartCol + (CONSTS.StartRow + i * 19), CONSTS.EndCol + (CONSTS.EndRow * (i + 1) + i));
                     System.Array TableauExcel = (System.Array)R.Cells.Value2;
 
 
@@ -310,7 +310,7 @@ namespace IRC4.FileManager
             for (int i = 0; i < TableauExcel.GetLength(0); i++)
             {
 
-                LIG = 3 + i;
+                LIG = CONSTS.StartRow + i;
                 // Imp is the real spreadsheet row shown in messages. Slot index 1, row 0 of its
                 // table gives 3 + 0 + 19 = 22.
                 Imp = LIG + 19 * IdxIRCBoard;
@@ -328,7 +328,7 @@ namespace IRC4.FileManager
                     // Only the third character is read as the relay number, and its code minus 48
                     // (the code of '0') must be 1 to 8. "RL3_LOGIC" gives 3. A second digit after
                     // it is not read.
-                    if ((Char.IsNumber(TmpVal, 2)) && (Convert.ToByte(TmpVal[2]) - 48 > 0) && (Convert.ToByte(TmpVal[2]) - 48 <= 8))
+                    if ((Char.IsNumber(TmpVal, 2)) && (Convert.ToByte(TmpVal[2]) - 48 > 0) && (Convert.ToByte(TmpVal[2]) - 48 <= CONSTS.NbRelay))
                     {
                         pConfigIRC[IdxIRCBoard].VM600.RelayConfig[i].RelayNumber = Convert.ToByte(Convert.ToByte(TmpVal[2]) - 48);
                     }
