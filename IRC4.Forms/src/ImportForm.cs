@@ -272,7 +272,7 @@ namespace IRC4.Forms
             {
                 // The low nibble holds the relay number and bit 7 selects LOGIC (set) or RESET
                 // (clear). LOGIC goes to index 2n-2 and RESET to 2n-1, so relay 3 uses 4 and 5.
-                i = (byte)((byte)(Result.RelayConfigurationByte) & 0x0F);
+                i = (byte)(Result.RelayConfigurationByte & 0x0F);
                 byte RelayNumber = i;
 
                 LogicalType LogicType;
@@ -359,9 +359,9 @@ namespace IRC4.Forms
                 // Set whether or not a rack file was loaded, so reverse generation always runs.
                 pConfigIRC.MPS.StatusOK = true;
                 MessageIHM("Reverse Generation In Progress...", false);
-                LIGenerator l = new LIGenerator();
+                LIGenerator Generator = new LIGenerator();
                 // Passed by ref, so pConfigIRC may be replaced by the generator.
-                l.ReverseGeneration(ref pConfigIRC);
+                Generator.ReverseGeneration(ref pConfigIRC);
                 MessageIHM("Reverse Generation Done.", false);
                 pConfigIRC.FillHeaderWithDefault();  
                 ImportationOK = true;

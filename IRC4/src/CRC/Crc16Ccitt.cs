@@ -12,7 +12,7 @@ namespace IRC4.CRC
         /// yields 0.
         /// </summary>
         ushort initialValue = 0x0000;
-        const ushort poly = 4129;
+        const ushort poly = 0x1021;
 
         public Crc16Ccitt()
         {
