@@ -174,7 +174,7 @@ namespace IRC4.Analyser
 				{
 					LogicEq linkedEq=new LogicEq();
 					linkedEq=(LogicEq)(MyBuffer[i]);
-					linkedEq.Equation=Equation.Substring((int)(linkedEq.Start+1),(int)(linkedEq.End-(linkedEq.Start+1)));
+					linkedEq.Equation=Equation.Substring(linkedEq.Start+1,linkedEq.End-(linkedEq.Start+1));
 					linkedEq.Start=linkedEq.Start+1;
 					linkedEq.End=linkedEq.End-1;
 					MyBuffer.RemoveAt(i);
